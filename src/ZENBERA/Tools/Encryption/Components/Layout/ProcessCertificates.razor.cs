@@ -9,6 +9,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
+using ZENBERA.Tools.Encryption.Data.Interfaces;
 
 namespace ZENBERA.Tools.Encryption.Components.Layout
 {
