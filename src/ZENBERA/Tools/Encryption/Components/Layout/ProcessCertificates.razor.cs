@@ -369,7 +369,8 @@ namespace ZENBERA.Tools.Encryption.Components.Layout
                             // This probe works only when the private key comes back as a CSP key.
                             // For CNG keys the cast throws, the warning is logged, and the flag
                             // stays false.
-                            isTokenDriver_803 = ((System.Security.Cryptography.RSACryptoServiceProvider)cert.GetRSAPrivateKey()).CspKeyContainerInfo.HardwareDevice;
+                            using var rsaKey = cert.GetRSAPrivateKey();
+                            isTokenDriver_803 = ((System.Security.Cryptography.RSACryptoServiceProvider)rsaKey).CspKeyContainerInfo.HardwareDevice;
 
                             Serilog.Log.Information("Checked is token for safenet driver 8.0 SP2 result is {isToken}", isTokenDriver_803);
                         }
@@ -383,7 +384,7 @@ namespace ZENBERA.Tools.Encryption.Components.Layout
                             // This second probe covers keys exposed through CNG. It treats the key
                             // as a token key when the provider name contains either marker,
                             // compared in lower case.
-                            var key = cert.GetRSAPrivateKey();
+                            using var key = cert.GetRSAPrivateKey();
                             if (key is RSACng rSACng)
                             {
                                 string keyProvider = rSACng.Key.Provider.Provider.ToLower();
