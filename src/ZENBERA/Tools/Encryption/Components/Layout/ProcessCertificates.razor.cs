@@ -385,9 +385,9 @@ namespace ZENBERA.Tools.Encryption.Components.Layout
                             // as a token key when the provider name contains either marker,
                             // compared in lower case.
                             using var key = cert.GetRSAPrivateKey();
-                            if (key is RSACng rSACng)
+                            if (key is RSACng rsaCng)
                             {
-                                string keyProvider = rSACng.Key.Provider.Provider.ToLower();
+                                string keyProvider = rsaCng.Key.Provider.Provider.ToLower();
                                 Serilog.Log.Debug("RSACng Key Provider: {provider}", keyProvider);
 
                                 isTokenDriver_1081 = keyProvider.Contains("safenet") || keyProvider.Contains("smart card");
