@@ -370,7 +370,7 @@ namespace ZENBERA.Tools.Encryption.Components.Layout
                             // For CNG keys the cast throws, the warning is logged, and the flag
                             // stays false.
                             using var rsaKey = cert.GetRSAPrivateKey();
-                            isTokenDriver_803 = ((System.Security.Cryptography.RSACryptoServiceProvider)rsaKey).CspKeyContainerInfo.HardwareDevice;
+                            isTokenDriver_803 = ((RSACryptoServiceProvider)rsaKey).CspKeyContainerInfo.HardwareDevice;
 
                             Serilog.Log.Information("Checked is token for safenet driver 8.0 SP2 result is {isToken}", isTokenDriver_803);
                         }
