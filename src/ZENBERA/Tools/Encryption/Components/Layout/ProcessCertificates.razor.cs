@@ -336,9 +336,7 @@ namespace ZENBERA.Tools.Encryption.Components.Layout
             // The certificate is always read from the configured file path, whether or not either
             // download succeeded, so a file left from an earlier run is shown when both sources
             // fail. Only a missing or unreadable file makes this constructor throw.
-            var cert = new X509Certificate2(_configs.Settings.BotCertificate.Path);
-            return cert;
-
+            return new X509Certificate2(_configs.Settings.BotCertificate.Path);
         }
 
         private void GetSignerCertificates(bool tokenOnly, bool validOnly)
